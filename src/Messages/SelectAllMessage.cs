@@ -1,0 +1,9 @@
+namespace MainApp.Messages
+{
+    /// <summary>
+    /// Carries no data; its type alone is the signal.
+    /// </summary>
+    class SelectAllMessage
+    {
+    }
+}

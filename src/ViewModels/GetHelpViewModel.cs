@@ -1,0 +1,15 @@
+using IXDEFEN.RocketApp;
+
+namespace MainApp.ViewModels
+{
+	/// <summary>
+	/// A new instance for each request.
+	/// </summary>
+	[PerRequest(null)]
+	internal class GetHelpViewModel : Caliburn.Micro.Screen
+	{
+		public GetHelpViewModel()
+		{
+		}
+	}
+}

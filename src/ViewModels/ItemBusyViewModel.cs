@@ -1,0 +1,12 @@
+namespace MainApp.ViewModels
+{
+	/// <summary>
+	/// Status content shown while an action runs.
+	/// </summary>
+	internal class ItemBusyViewModel : Caliburn.Micro.Screen
+	{
+		public ItemBusyViewModel()
+		{
+		}
+	}
+}

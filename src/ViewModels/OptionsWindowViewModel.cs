@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Caliburn.Micro;
+using MainApp.Properties;
+using Microsoft.Win32;
+using IXDEFEN.RocketApp;
+
+namespace MainApp.ViewModels
+{
+    [PerRequest]
+    internal class OptionsWindowViewModel : Screen
+    {
+        private bool _areAnalyticsEnabled;
+
+        public OptionsWindowViewModel()
+        {
+            var cultures = new[]
+            {
+                "de",
+                "en-US",
+                "es",
+                "fr",
+                "it",
+                "ja",
+                "pt",
+                "zh-CN",
+                "zh-TW"
+            };
+            // Each code becomes a label like "German (Deutsch)", but only the display name when it
+            // equals the native name, then sorted by label.
+            var languages = cultures
+                .Select(n => new CultureInfo(n))
+                .Select(c =>
+                {
+                    string display = c.DisplayName;
+                    string native = c.NativeName;
+                    string name = display == native ? display : $"{c.DisplayName} ({c.NativeName})";
+                    return new NamedValue(name, c.Name);
+                })
+                .OrderBy(v => v.Name)
+                .ToArray();
+
+            // "automatic" stays first, ahead of the sorted languages, as the option that keeps no
+            // fixed culture.
+            Languages = new[] { new NamedValue(Resources.LanguageOptionAutomatic, "automatic") }.Concat(languages)
+                .ToArray();
+
+            // Read once at construction, so a change made outside this window is not seen until it
+            // is opened again.
+            _areAnalyticsEnabled = GetIsTelemetryEnabled();
+        }
+
+        public IEnumerable<NamedValue> Languages { get; }
+
+        public bool AreAnalyticsEnabled
+        {
+            get => _areAnalyticsEnabled;
+            set
+            {
+                // Writes to the registry only when the value actually changes, so rebinding the
+                // same value costs nothing.
+                bool changed = Set(ref _areAnalyticsEnabled, value);
+                if (changed) SetIsTelemetryEnabled(value);
+            }
+        }
+
+        private bool GetIsTelemetryEnabled()
+        {
+            // Reads from the local machine hive; a missing key or value makes this throw instead
+            // of defaulting to off.
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\IXDEFEN\Innergize\CurrentVersion\Settings\Telemetry"))
+                return (int)key.GetValue("IsEnabled") != 0;
+        }
+
+        private void SetIsTelemetryEnabled(bool value)
+        {
+            // Opens the key for writing, which needs rights to the local machine hive and throws
+            // if the key is missing.
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\IXDEFEN\Innergize\CurrentVersion\Settings\Telemetry", true))
+                key.SetValue("IsEnabled", value ? 1 : 0);
+        }
+    }
+}
