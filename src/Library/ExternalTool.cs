@@ -1,7 +1,6 @@
 using MainApp.Library;
 using MainApp.Models;
 using IXDEFEN.Storage;
-using IXDEFEN.Telemetry.Messages.Events;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,6 +1,4 @@
 using IXDEFEN.Core;
-using IXDEFEN.Jobs;
-using IXDEFEN.Jobs.Static;
 using System;
 using System.Linq;
 using System.Windows.Threading;

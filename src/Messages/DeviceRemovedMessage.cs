@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using MainApp.Modules.Dashboard.ViewModels;
 using MainApp.Models;
 
 namespace MainApp.Messages

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using MainApp.Library;
 using MainApp.Properties;
-using OWC.RocketApp;
+using IXDEFEN.RocketApp;
 using WindowsInstaller;
 
 namespace MainApp.ViewModels

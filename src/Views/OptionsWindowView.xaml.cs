@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using OWC.RocketUI.Windows;
+using IXDEFEN.RocketUI.Windows;
 
 namespace MainApp.Views
 {
