@@ -18,6 +18,7 @@ namespace MainApp.ViewModels
         , IHandle<VolumeDetailsChangedMessage>
         , IHandle<DriveLetterChangedMessage>
         , IHandle<FirmwareUpdatedMessage>
+        , IHandle<ActionStartedMessage>
     {
         private readonly IEventAggregator _eventAggregator;
         private readonly ITelemetryTransmitter _telemetry;

@@ -37,7 +37,7 @@ namespace MainApp.Modules.UpdateFirmware.ViewModels
             IsDestructive = firmwarePackages.Any(f => f.IsDestructive);
         }
 
-        public string Title => string.Format(Resources.UpdateFirmwareConfirmationTitleSingular, _wizard.OriginalDeviceDisplayName);
+        public string Title => string.Format(Resources.UpdateFirmwareConfirmationTitleSingular, _wizard.OriginalDeviceDisplayName, FromVersion, ToVersion);
         public string FromVersion { get; }
         public string ToVersion { get; }
         public bool IsDestructive { get; }
@@ -60,8 +60,8 @@ namespace MainApp.Modules.UpdateFirmware.ViewModels
 
                 if (IsDestructive)
                 {
-                    var message = string.Format(Resources.UpdateAndSanitizeConfirmationContentSingularFormat, _wizard.OriginalDeviceDisplayName);
-                    var secondaryText = Resources.SanitizeConfirmationContentSingularFormat;
+                    var message = string.Format(Resources.UpdateAndSanitizeConfirmationContentSingularFormat, ToVersion);
+                    var secondaryText = string.Format(Resources.SanitizeConfirmationContentSingularFormat, _wizard.OriginalDeviceDisplayName);
                     var button = Resources.UpdateAndSanitizeButton;
                     // Declining the sanitize warning cancels the whole wizard rather than staying
                     // on this page.

@@ -72,7 +72,7 @@ namespace MainApp.Modules.UpdateFirmware.ViewModels
                 {
                     using (var extractor = new FirmwareExtractor(_profilesDocument, package))
                     {
-                        StatusText = string.Format(Resources.InstallingFirmwareFormat, package.DisplayVersion);
+                        StatusText = string.Format(Resources.InstallingFirmwareFormat, Array.IndexOf(packages, package) + 1, packages.Length);
 
                         // Three retries after the first try, so each package gets up to four
                         // attempts, two seconds apart.
