@@ -75,7 +75,7 @@ namespace Binnergize
 		private static string FindDeviceFile(string device)
 		{
 			var folderPath = Path.Combine(AppContext.BaseDirectory, "Devices");
-			var name = device.Replace(@"\\.\", "");
+			var name = device.TrimStart('\\', '.');
 			if (!Directory.Exists(folderPath))
 				return null;
 			if (name.StartsWith("PhysicalDrive"))

@@ -1,7 +1,7 @@
 using System;
-using System.Linq;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using MainApp.Library;
 using Xunit;
@@ -10,7 +10,7 @@ namespace MainApp.Tests
 {
 	public class ProfilesDocumentTests
 	{
-		internal const string ProfilesXml = @"<Profiles>
+		private const string ProfilesXml = @"<Profiles>
   <Devices>
     <Device ID=""card-sd-64g"">
       <Name><String Culture=""en-US"">Card</String></Name>
@@ -23,7 +23,8 @@ namespace MainApp.Tests
 </Profiles>";
 
 		/// <summary>
-		/// Writes a profiles zip with backslash entry names, as the build does, and returns its path.
+		/// Writes a profiles zip with backslash entry names, as the build does; each other entry
+		/// holds its own name as its content.
 		/// </summary>
 		internal static string CreateProfilesZip(string toVersion, params string[] otherEntries)
 		{
@@ -51,6 +52,46 @@ namespace MainApp.Tests
 			using (var document = new ProfilesDocument(CreateProfilesZip("2.0")))
 			{
 				Assert.NotNull(document);
+			}
+		}
+
+		[Fact]
+		public void OpenStreamFindsABackslashEntryGivenForwardSlashes()
+		{
+			using (var document = new ProfilesDocument(CreateProfilesZip("2.0", @"Images\card-sd-64g.png")))
+			using (var reader = new StreamReader(document.OpenStream("Images/card-sd-64g.png")))
+			{
+				Assert.Equal(@"Images\card-sd-64g.png", reader.ReadToEnd());
+			}
+		}
+
+		[Fact]
+		public void FirmwareExtractorWritesThePackageAndRemovesItsFolder()
+		{
+			var package = new FirmwarePackage("2.0", "2.0", @"Firmware\2.0.bin", @"Firmware\2.0.hdr", false, false);
+			using (var document = new ProfilesDocument(CreateProfilesZip("2.0", @"Firmware\2.0.bin", @"Firmware\2.0.hdr")))
+			{
+				var extractor = new FirmwareExtractor(document, package);
+				Assert.Equal("content.bin", Path.GetFileName(extractor.FilePath));
+				Assert.Equal(@"Firmware\2.0.bin", File.ReadAllText(extractor.FilePath));
+				Assert.Equal(@"Firmware\2.0.hdr", File.ReadAllText(extractor.HeaderFilePath));
+
+				extractor.Dispose();
+				Assert.False(Directory.Exists(Path.GetDirectoryName(extractor.FilePath)));
+			}
+		}
+
+		[Fact]
+		public void FirmwareExtractorRemovesItsFolderWhenAFileIsMissing()
+		{
+			var package = new FirmwarePackage("2.0", "2.0", @"Firmware\2.0.bin", @"Firmware\2.0.hdr", false, false);
+			using (var document = new ProfilesDocument(CreateProfilesZip("2.0", @"Firmware\2.0.bin")))
+			{
+				var foldersBefore = Directory.GetDirectories(Path.GetTempPath());
+
+				Assert.ThrowsAny<Exception>(() => new FirmwareExtractor(document, package));
+
+				Assert.Empty(Directory.GetDirectories(Path.GetTempPath()).Except(foldersBefore));
 			}
 		}
 	}
