@@ -28,20 +28,11 @@ namespace MainApp.Commands.Devices
 
 		public override void Execute(IEnumerable<DeviceModel> devices)
 		{
-			foreach (var device in devices)
+			QueueForEach(devices, _telemetry, _actionsQueue, "Check health", Resources.CheckHealthShortTitle, Resources.CheckHealthErrorTItleFormat, device =>
 			{
-				_telemetry.SendEventAsync($"Check health", props =>
-				{
-					props.Add("Device type", device.Profile.IDWithoutCapacity);
-					props.Add("Device type with capacity", device.Profile.ID);
-				});
-
-				_actionsQueue.Enqueue(Resources.CheckHealthShortTitle, string.Format(Resources.CheckHealthErrorTItleFormat, device.DisplayName), new[] { device }, () =>
-				{
-					var result = ExternalTool.CheckHealth(device);
-					_eventAggregator.PublishOnUIThreadAsync(new DiskHealthMessage(device.Disk.DiskInterface.InstanceID, result.Health));
-				});
-			}
+				var result = ExternalTool.CheckHealth(device);
+				_eventAggregator.PublishOnUIThreadAsync(new DiskHealthMessage(device.Disk.DiskInterface.InstanceID, result.Health));
+			});
 		}
 	}
 }

@@ -32,5 +32,24 @@ namespace MainApp.Commands.Devices
 		}
 
 		public abstract void Execute(IEnumerable<DeviceModel> devices);
+
+		/// <summary>
+		/// Sends the telemetry event for each drive and queues one action per drive, the drive its
+		/// target, titled with its display name in the error title.
+		/// </summary>
+		protected static void QueueForEach(IEnumerable<DeviceModel> devices, ITelemetryTransmitter telemetry, IActionsQueue actionsQueue,
+			string eventName, string title, string errorTitleFormat, Action<DeviceModel> work)
+		{
+			foreach (var device in devices)
+			{
+				telemetry.SendEventAsync(eventName, props =>
+				{
+					props.Add("Device type", device.Profile.IDWithoutCapacity);
+					props.Add("Device type with capacity", device.Profile.ID);
+				});
+
+				actionsQueue.Enqueue(title, string.Format(errorTitleFormat, device.DisplayName), new[] { device }, () => work(device));
+			}
+		}
 	}
 }

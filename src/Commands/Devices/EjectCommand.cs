@@ -24,16 +24,7 @@ namespace MainApp.Commands.Devices
 
 		public override void Execute(IEnumerable<DeviceModel> devices)
 		{
-			foreach (var device in devices)
-			{
-				_telemetry.SendEventAsync($"Eject", props =>
-				{
-					props.Add("Device type", device.Profile.IDWithoutCapacity);
-					props.Add("Device type with capacity", device.Profile.ID);
-				});
-
-				_actionsQueue.Enqueue(Resources.EjectShortTitle, string.Format(Resources.EjetErrorFormat, device.DisplayName), new[] { device }, () => EjectService.Eject(device));
-			}
+			QueueForEach(devices, _telemetry, _actionsQueue, "Eject", Resources.EjectShortTitle, Resources.EjetErrorFormat, EjectService.Eject);
 		}
 	}
 }

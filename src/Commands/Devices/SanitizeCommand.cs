@@ -43,23 +43,14 @@ namespace MainApp.Commands.Devices
 			if (!confirmed)
 				return;
 
-			foreach (var device in devices)
+			QueueForEach(devices, _telemetry, _actionsQueue, "Sanitize", Resources.SanitizeShortTitle, Resources.SanitizeErrorTitleFormat, device =>
 			{
-				_telemetry.SendEventAsync($"Sanitize", props =>
-				{
-					props.Add("Device type", device.Profile.IDWithoutCapacity);
-					props.Add("Device type with capacity", device.Profile.ID);
-				});
-
-				_actionsQueue.Enqueue(Resources.SanitizeShortTitle, string.Format(Resources.SanitizeErrorTitleFormat, device.DisplayName), new[] { device }, () =>
-				{
-					var result = ExternalTool.Sanitize(device);
-					if (result.Health.HasValue)
-						_eventAggregator.PublishOnUIThreadAsync(new DiskHealthMessage(device.Disk.DiskInterface.InstanceID, result.Health.Value));
-					if (!device.Profile.ID.Contains("-sd-"))
-						PowerShellHelpers.FormatDisk(device.DiskNumber, device.Profile.VolumeLabel);
-				});
-			}
+				var result = ExternalTool.Sanitize(device);
+				if (result.Health.HasValue)
+					_eventAggregator.PublishOnUIThreadAsync(new DiskHealthMessage(device.Disk.DiskInterface.InstanceID, result.Health.Value));
+				if (!device.Profile.ID.Contains("-sd-"))
+					PowerShellHelpers.FormatDisk(device.DiskNumber, device.Profile.VolumeLabel);
+			});
 		}
 	}
 }
