@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -7,12 +8,13 @@ using IXDEFEN.RocketApp;
 namespace MainApp.Services
 {
     /// <summary>
-    /// Subscribes to health messages but keeps nothing; TryGet always returns null.
+    /// Keeps the last health reported for each device ID.
     /// </summary>
     [Singleton]
     internal class DiskHealthService : IHandle<DiskHealthMessage>
     {
         private readonly IEventAggregator _eventAggregator;
+        private readonly Dictionary<string, int> _health = new Dictionary<string, int>();
 
         public DiskHealthService(IEventAggregator eventAggregator)
         {
@@ -21,10 +23,14 @@ namespace MainApp.Services
         }
 
         /// <summary>
-        /// Always null whatever the ID, so callers must handle a missing value.
+        /// The last health reported for the ID, or null for an ID never reported.
         /// </summary>
-        public int? TryGet(string deviceID) => null;
+        public int? TryGet(string deviceID) => _health.TryGetValue(deviceID, out var health) ? health : (int?)null;
 
-        public Task HandleAsync(DiskHealthMessage message, CancellationToken cancellationToken) => Task.CompletedTask;
+        public Task HandleAsync(DiskHealthMessage message, CancellationToken cancellationToken)
+        {
+            _health[message.DeviceID] = message.Health;
+            return Task.CompletedTask;
+        }
     }
 }
