@@ -1,6 +1,7 @@
 // Stand-in for the maker's IXDEFEN.NativeIO and IXDEFEN.Devices libraries. A device path is opened
 // as a file, so a simulated device answers and a missing one throws; the device itself is not
-// rebuilt, so its control codes answer with an empty structure and an eject does nothing.
+// rebuilt, so its control codes answer with an empty structure. An eject of a simulated reader
+// takes its disk offline in the disk's device file.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -84,6 +85,23 @@ namespace IXDEFEN.Devices
 		public static void EjectDevice(IntPtr ownerWindow, IDevice device)
 		{
 			Trace.WriteLine($"Eject device {device?.InstanceID}");
+			(device as Reader)?.Eject();
 		}
+	}
+
+	/// <summary>
+	/// The simulated reader a disk sits in; ejecting it ejects the disk.
+	/// </summary>
+	internal class Reader : IDevice
+	{
+		public Reader(string instanceID, Action eject)
+		{
+			InstanceID = instanceID;
+			Eject = eject;
+		}
+
+		public IDevice Parent => null;
+		public string InstanceID { get; }
+		public Action Eject { get; }
 	}
 }

@@ -1,5 +1,7 @@
 // Stand-in for the maker's IXDEFEN.Storage library. The disks of the machine are simulated: one file
-// Devices\PhysicalDrive<N>.txt in the program's folder per disk, of "Key: Value" lines.
+// Devices\PhysicalDrive<N>.txt in the program's folder per disk, of "Key: Value" lines. An eject
+// writes "Online: false" into the disk's file and reads the folder again, as Windows takes an
+// ejected disk offline.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -150,7 +152,7 @@ namespace IXDEFEN.Storage
 					var text = File.ReadAllText(file);
 					if (!_disks.TryGetValue(file, out var disk))
 					{
-						_disks[file] = disk = new Disk(file);
+						_disks[file] = disk = new Disk(file, Read);
 						disk.Update(text);
 						arrived.Add(disk);
 					}
@@ -172,14 +174,17 @@ namespace IXDEFEN.Storage
 
 		private class Disk : IDisk, IDiskInterface, IDevice
 		{
+			private readonly Action _readFolder;
 			private string _text;
 			private Dictionary<string, string> _values = new Dictionary<string, string>();
 
-			public Disk(string filePath)
+			public Disk(string filePath, Action readFolder)
 			{
 				FilePath = filePath;
 				InstanceID = Path.GetFileNameWithoutExtension(filePath);
 				DeviceNumber = int.Parse(InstanceID.Substring("PhysicalDrive".Length));
+				Parent = new Reader(InstanceID + "\\Reader", TakeOffline);
+				_readFolder = readFolder;
 			}
 
 			/// <summary>
@@ -212,7 +217,7 @@ namespace IXDEFEN.Storage
 			public string InstanceID { get; }
 			public string FilePath { get; }
 			public IDevice Device => this;
-			public IDevice Parent => null;
+			public IDevice Parent { get; }
 
 			public IEnumerable<IVolume> RelatedVolumes => Value("Mount Point") is string mountPoint
 				? new IVolume[] { new Volume(Value("Volume Name"), mountPoint) }
@@ -225,7 +230,19 @@ namespace IXDEFEN.Storage
 			public Task EjectRemovableMediaAsync()
 			{
 				Trace.WriteLine($"Eject removable media {InstanceID}");
+				TakeOffline();
 				return Task.CompletedTask;
+			}
+
+			/// <summary>
+			/// Writes "Online: false" in place of the file's Online line, then reads the folder
+			/// again, which raises DiskModified for this disk.
+			/// </summary>
+			private void TakeOffline()
+			{
+				var lines = File.ReadAllLines(FilePath).Where(line => line.Split(':')[0].Trim() != "Online");
+				File.WriteAllLines(FilePath, lines.Concat(new[] { "Online: false" }));
+				_readFolder();
 			}
 		}
 
