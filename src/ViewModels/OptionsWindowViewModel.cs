@@ -67,17 +67,17 @@ namespace MainApp.ViewModels
 
         private bool GetIsTelemetryEnabled()
         {
-            // Reads from the local machine hive; a missing key or value makes this throw instead
-            // of defaulting to off.
+            // Reads from the local machine hive; a missing key or value counts as off, as it does
+            // for the telemetry itself.
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\IXDEFEN\Innergize\CurrentVersion\Settings\Telemetry"))
-                return (int)key.GetValue("IsEnabled") != 0;
+                return ((int?)key?.GetValue("IsEnabled")).GetValueOrDefault() != 0;
         }
 
         private void SetIsTelemetryEnabled(bool value)
         {
-            // Opens the key for writing, which needs rights to the local machine hive and throws
-            // if the key is missing.
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\IXDEFEN\Innergize\CurrentVersion\Settings\Telemetry", true))
+            // Opens the key for writing, creating it if it is missing, which needs rights to the
+            // local machine hive.
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\IXDEFEN\Innergize\CurrentVersion\Settings\Telemetry"))
                 key.SetValue("IsEnabled", value ? 1 : 0);
         }
     }

@@ -56,6 +56,17 @@ namespace MainApp.Tests
 		}
 
 		[Fact]
+		public void AnalyticsOptionStartsOffAndCreatesTheKeyWhenTheKeyIsMissing()
+		{
+			Registry.LocalMachine.DeleteSubKeyTree(TelemetryKey, false);
+			var viewModel = new OptionsWindowViewModel();
+
+			Assert.False(viewModel.AreAnalyticsEnabled);
+			viewModel.AreAnalyticsEnabled = true;
+			Assert.Equal(1, GetTelemetryValue());
+		}
+
+		[Fact]
 		public void TelemetryEventReachesTheJobWithItsPropertiesAndFlag()
 		{
 			SetTelemetryValue(1);
