@@ -266,11 +266,11 @@ namespace MainApp.Library
 			// Gives each run a number so its trace lines can be told apart from lines of other
 			// runs.
 			int instanceID = Interlocked.Increment(ref _toolInstanceID);
-			var category = $"{_toolFileName}:{_toolInstanceID:x4}";
+			var category = $"{_toolFileName}:{instanceID:x4}";
 			Trace.WriteLine("Executing binnergize. Args: " + arguments, category);
 
 			var outputValues = new Dictionary<string, string>();
-			Process process = new Process()
+			using Process process = new Process()
 			{
 				EnableRaisingEvents = true,
 				StartInfo =
@@ -310,9 +310,11 @@ namespace MainApp.Library
 				if (!string.IsNullOrEmpty(e.Data))
 				{
 					Trace.WriteLine($"({instanceID:8}) {e.Data}", Path.GetFileNameWithoutExtension(category));
-					// Every stdout line must be "key: value"; a line with no colon throws inside
-					// the handler, and a repeated key keeps its last value.
+					// Only "key: value" lines are kept; a line with no colon, or with nothing after
+					// it, is skipped, and a repeated key keeps its last value.
 					var parts = e.Data.Split(new[] { ':' }, 2, StringSplitOptions.RemoveEmptyEntries);
+					if (parts.Length < 2)
+						return;
 					var key = parts[0].Trim();
 					var value = parts[1].Trim();
 					outputValues[key] = value;
