@@ -23,6 +23,10 @@ namespace MainApp.Library
 					.AddScript($"Format-Volume -DriveLetter $partition.DriveLetter -FileSystem exFAT -NewFileSystemLabel '{EscapeSingleQuoted(volumeLabel)}' -Confirm:$false");
 
 				shell.Invoke();
+				// A step that fails reports its error without stopping the session, so the first
+				// such error fails the format here.
+				if (shell.HadErrors)
+					throw shell.Streams.Error[0].Exception;
 			}
 		}
 
