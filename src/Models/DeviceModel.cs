@@ -31,7 +31,8 @@ namespace MainApp.Models
             CardType = cardType;
             CardGeneration = cardGeneration;
             MediaType = mediaType;
-            FirmwareVersion = firmwareVersion;
+            // Set on the field, so a new device publishes no firmware-updated message.
+            _firmwareVersion = firmwareVersion;
             ModelName = profile.Name;
 
             // Subscribes in the constructor, so every device built, even one later rejected as a

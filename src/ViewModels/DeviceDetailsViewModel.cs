@@ -161,6 +161,9 @@ namespace MainApp.ViewModels
             get { return _devicesViewModels; }
             internal set
             {
+                // The devices of the previous selection stop refreshing this screen.
+                foreach (DeviceItemViewModel item in _devicesViewModels ?? new DeviceItemViewModel[0])
+                    item.Device.PropertyChanged -= DeviceModel_PropertyChanged;
                 // The sequence is copied to an array before comparison, so every assignment holds
                 // a fresh reference that does not equal the stored one, and the follow-up updates
                 // run each time.

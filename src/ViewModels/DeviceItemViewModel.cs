@@ -63,11 +63,13 @@ namespace MainApp.ViewModels
 			{
 				if (Set(ref _runningAction, value, nameof(RunningAction)))
 				{
-					// When the action ends the row clears itself, which puts health back, and
-					// refreshes the name and path the action may have changed.
+					// When the action ends the row clears itself, which puts health back, unless a
+					// newer action has taken its place, and refreshes the name and path the action
+					// may have changed.
 					value?.Promise.WhenFinished(() =>
 					{
-						RunningAction = null;
+						if (RunningAction == value)
+							RunningAction = null;
 						Device.UpdateDisplayNameAndPathAsync();
 					});
 

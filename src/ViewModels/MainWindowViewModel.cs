@@ -46,8 +46,8 @@ namespace MainApp.ViewModels
 		protected override async Task OnInitializedAsync(CancellationToken cancellationToken)
 		{
 			await base.OnInitializedAsync(cancellationToken);
-			// The first check runs on a worker thread.
-			await Task.Run(() => UpdateMainContent());
+			// The first check runs on the UI thread, as the checks on arrival and removal do.
+			UpdateMainContent();
 		}
 
 		private void UpdateMainContent()

@@ -23,11 +23,14 @@ namespace MainApp.Views
 
         private void WavesView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // The cast throws if the DataContext is not a WavesViewModel, and a null DataContext
-            // fails on the next line.
+            // The cast throws if the DataContext is not a WavesViewModel; a null DataContext leaves
+            // the view on its last state.
+            if (_viewModel != null)
+                _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
             _viewModel = (WavesViewModel)DataContext;
-            // Each DataContext change adds a handler and never removes the one on the previous
-            // view model.
+            if (_viewModel == null)
+                return;
+            // Each DataContext change moves the handler from the previous view model to this one.
             _viewModel.PropertyChanged += ViewModel_PropertyChanged;
             ChangeElementStateAsync(_viewModel.State);
         }
