@@ -23,8 +23,16 @@ namespace MainApp.Library
 		public ProfilesDocument(string archiveFilePath)
 		{
 			_archive = OpenArchive(archiveFilePath);
-			_document = OpenDocument();
-			VerifyDocument();
+			try
+			{
+				_document = OpenDocument();
+				VerifyDocument();
+			}
+			catch
+			{
+				_archive.Dispose();
+				throw;
+			}
 		}
 
 		private void VerifyDocument()

@@ -37,7 +37,8 @@ namespace MainApp.Services
 
         protected override void Dispose(bool disposing)
         {
-            // Called before Start leaves the queue null, and the null check covers that.
+            // Called before Start leaves the queue null, and the null check covers that; the storage
+            // handlers, still attached, skip their work once the queue is gone.
             _serialQueue?.Dispose();
             _serialQueue = null;
         }
@@ -74,7 +75,7 @@ namespace MainApp.Services
 
         private void OnDiskDeparted(IDisk disk)
         {
-            _serialQueue.InvokeAsync(() =>
+            _serialQueue?.InvokeAsync(() =>
             {
                 try
                 {
@@ -94,7 +95,7 @@ namespace MainApp.Services
 
         private void OnVolumeModified(object sender, VolumeEventArgs e)
         {
-            _serialQueue.InvokeAsync(() =>
+            _serialQueue?.InvokeAsync(() =>
             {
                 // Only volumes of a device already in the set raise a message; others are dropped.
                 var device = _devices.Where(d => d.Disk.RelatedVolumes.Any(v => v.Equals(e.Volume))).FirstOrDefault();
@@ -113,7 +114,7 @@ namespace MainApp.Services
             if (!disk.IsOnline)
                 return;
 
-            _serialQueue.InvokeAsync(() =>
+            _serialQueue?.InvokeAsync(() =>
             {
                 try
                 {
@@ -150,7 +151,7 @@ namespace MainApp.Services
         {
             IDisk disk = e.Disk;
 
-            _serialQueue.InvokeAsync(() =>
+            _serialQueue?.InvokeAsync(() =>
             {
                 IDisk diskToArrive = null;
                 IDisk diskToDepart = null;

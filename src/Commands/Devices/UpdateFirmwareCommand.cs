@@ -4,6 +4,7 @@ using IXDEFEN.RocketApp;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using Caliburn.Micro;
 
@@ -39,14 +40,16 @@ namespace MainApp.Commands.Devices
 				props.Add("Device type with capacity", devices.Single().Profile.ID);
 			});
 
-			// Any error while creating or showing the wizard is silently ignored, so nothing is
-			// shown to the user.
+			// An error while creating or showing the wizard is written to the log.
 			try
 			{
 				var viewModel = IoC.Get<WizardViewModel.Factory>().CreateViewModel(devices.Single());
 				IoC.Get<IWindowManager>().ShowDialogAsync(viewModel.WindowViewModel);
 			}
-			catch { }
+			catch (Exception e)
+			{
+				Trace.WriteLine($"The firmware update wizard could not be shown: {e}");
+			}
 		}
 	}
 }
