@@ -42,7 +42,7 @@ namespace MainApp
 
 			await new Bootstrapper(this, e)
 				.ConfigureCorruptUserSettingsRepair(global::MainApp.Properties.Settings.Default)
-				.CongigureSingletonApp(SingletonAppScope.User)
+				.ConfigureSingletonApp(SingletonAppScope.User)
 				.ConfigureCultureOverrideFromCommandLine()
 				.ConfigureMvvmAssemblies(assemblies =>
 				{

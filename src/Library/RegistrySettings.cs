@@ -11,9 +11,9 @@ namespace MainApp.Library
 		/// </summary>
 		public static TValue GetValue<TValue>(string name, TValue defaultValue)
 		{
-			using (var roaming = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\IXDEFEN\Innergize\CurrentVersion\Settings"))
+			using (var settingsKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\IXDEFEN\Innergize\CurrentVersion\Settings"))
 			{
-				var value = roaming?.GetValue(name);
+				var value = settingsKey?.GetValue(name);
 				if (value == null) return defaultValue;
 				return (TValue)value;
 			}

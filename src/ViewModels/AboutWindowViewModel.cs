@@ -14,8 +14,8 @@ namespace MainApp.ViewModels
     {
         private const string _upgradeCode = "{7FED3AB7-4085-4390-BEF4-A7C04C5326ED}";
 
-        private const string _learnMoreUpgradeCode = "https://go.vendor.example/innergize";
-        private const string _learnMoreUpgradeText = "go.vendor.example/innergize";
+        private const string _learnMoreUrl = "https://go.vendor.example/innergize";
+        private const string _learnMoreText = "go.vendor.example/innergize";
 
         public AboutWindowViewModel()
         {
@@ -38,7 +38,7 @@ namespace MainApp.ViewModels
             // ExternalTool.ToolPath when this window is built.
             CoreVersion = string.Format(Resources.CoreVersionFormat, FileVersionInfo.GetVersionInfo(ExternalTool.ToolPath).FileVersion);
             Title = string.Format(Resources.AboutProductTitle, AppName);
-            LearnMoreHypertext = string.Format(Resources.LearnMoreLinkFormat, _learnMoreUpgradeCode, _learnMoreUpgradeText);
+            LearnMoreHypertext = string.Format(Resources.LearnMoreLinkFormat, _learnMoreUrl, _learnMoreText);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace MainApp.ViewModels
         private string _updateFirmwareButtonDetails;
         private string _ejectButtonTitle;
         private string _ejectButtonDetails;
-        private bool _isFirmawreUpdateAvailable;
+        private bool _isFirmwareUpdateAvailable;
 
         /// <summary>
         /// The device list is set before UpdateFirmwareUpdate, which reads it; the other displayed
@@ -137,11 +137,11 @@ namespace MainApp.ViewModels
             if (DevicesViewModels.Count() == 1)
             {
                 var device = DevicesViewModels.First().Device;
-                IsFirmawreUpdateAvailable = _profilesDocument.GetFirmwareUpdates(device.Profile, device.FirmwareVersion).Any();
+                IsFirmwareUpdateAvailable = _profilesDocument.GetFirmwareUpdates(device.Profile, device.FirmwareVersion).Any();
             }
             else
             {
-                IsFirmawreUpdateAvailable = false;
+                IsFirmwareUpdateAvailable = false;
             }
         }
 
@@ -303,10 +303,10 @@ namespace MainApp.ViewModels
             }
         }
 
-        public bool IsFirmawreUpdateAvailable
+        public bool IsFirmwareUpdateAvailable
         {
-            get { return _isFirmawreUpdateAvailable; }
-            private set { Set(ref _isFirmawreUpdateAvailable, value); }
+            get { return _isFirmwareUpdateAvailable; }
+            private set { Set(ref _isFirmwareUpdateAvailable, value); }
         }
 
         public void LearnAboutMacDrive()

@@ -11,9 +11,9 @@ namespace MainApp.ViewModels
 	{
 		public ItemHealthViewModel(int health)
 		{
-			if (health >= _healthyThreadshold)
+			if (health >= _healthyThreshold)
 				HealthStatus = StatusType.HealthGood;
-			else if (health >= _unhealthyThreadshold)
+			else if (health >= _unhealthyThreshold)
 				HealthStatus = StatusType.Warning;
 			else
 				HealthStatus = StatusType.Error;
@@ -24,8 +24,8 @@ namespace MainApp.ViewModels
 		/// <summary>
 		/// Read once per process, so registry changes take effect only after a restart.
 		/// </summary>
-		private static readonly int _healthyThreadshold = GetThresholdSetting("Test.HealthyThreshold", 50);
-		private static readonly int _unhealthyThreadshold = GetThresholdSetting("Test.UnhealthyThreshold", 26);
+		private static readonly int _healthyThreshold = GetThresholdSetting("Test.HealthyThreshold", 50);
+		private static readonly int _unhealthyThreshold = GetThresholdSetting("Test.UnhealthyThreshold", 26);
 
 		private static int GetThresholdSetting(string valueName, int defaultValue)
 		{

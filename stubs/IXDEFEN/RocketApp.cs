@@ -131,7 +131,7 @@ namespace IXDEFEN.RocketApp
 			return this;
 		}
 
-		public Bootstrapper CongigureSingletonApp(SingletonAppScope scope)
+		public Bootstrapper ConfigureSingletonApp(SingletonAppScope scope)
 		{
 			_singletonAppScope = scope;
 			return this;
