@@ -17,7 +17,7 @@ namespace MainApp.Commands
 		public static ICommand CheckForUpdates = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Check for updates");
+			telemetry.SendEventAsync("Check for updates");
 
 			// Started by relative file name, so the updater is looked up from the current
 			// directory and the PATH.
@@ -27,7 +27,7 @@ namespace MainApp.Commands
 		public static ICommand GetHelpOnline = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Get help online");
+			telemetry.SendEventAsync("Get help online");
 
 			// Process.Start with a URL opens it in the default browser, because .NET Framework
 			// uses shell execute by default.
@@ -37,7 +37,7 @@ namespace MainApp.Commands
 		public static ICommand SaveLogsAs = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Save logs");
+			telemetry.SendEventAsync("Save logs");
 
 			var exporter = IoC.Get<TraceToLogFileService>();
 
@@ -54,7 +54,7 @@ namespace MainApp.Commands
 		public static ICommand ShowMissingDevicePopup = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Show missing devices popup");
+			telemetry.SendEventAsync("Show missing devices popup");
 			var viewModel = IoC.Get<MissingDeviceWindowViewModel>();
 			// ShowDialogAsync is not awaited, so the command returns before the dialog closes.
 			IoC.Get<Caliburn.Micro.IWindowManager>().ShowDialogAsync(viewModel);
@@ -63,21 +63,21 @@ namespace MainApp.Commands
 		public static ICommand ShowAbout = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Show about window");
+			telemetry.SendEventAsync("Show about window");
 			IoC.Get<Caliburn.Micro.IWindowManager>().ShowDialogAsync(IoC.Get<AboutWindowViewModel>());
 		});
 
 		public static ICommand ShowOptions = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Show options");
+			telemetry.SendEventAsync("Show options");
 			IoC.Get<Caliburn.Micro.IWindowManager>().ShowDialogAsync(IoC.Get<OptionsWindowViewModel>());
 		});
 
 		public static ICommand LearnAboutSupportedDevices = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Learn about supported devices");
+			telemetry.SendEventAsync("Learn about supported devices");
 
 			System.Diagnostics.Process.Start("https://go.vendor.example/innergize/supported-devices");
 		});
@@ -85,7 +85,7 @@ namespace MainApp.Commands
 		public static ICommand ShowGetHelpWindow = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Show get help");
+			telemetry.SendEventAsync("Show get help");
 			var viewModel = IoC.Get<GetHelpViewModel>();
 			IoC.Get<Caliburn.Micro.IWindowManager>().ShowDialogAsync(viewModel);
 		});
@@ -106,7 +106,7 @@ namespace MainApp.Commands
 		public static ICommand RefreshStorage = new DelegateCommand(() =>
 		{
 			var telemetry = IoC.Get<ITelemetryTransmitter>();
-			telemetry.SendEventAsync($"Refresh storage");
+			telemetry.SendEventAsync("Refresh storage");
 			IoC.Get<DeviceModelService>().RefreshStorage();
 		});
 	}

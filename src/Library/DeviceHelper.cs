@@ -13,8 +13,7 @@ namespace MainApp.Library
 		{
 			using (var file = NativeFile.OpenDevice(devicePath, NativeFile.DeviceAccessFlags.None))
 			{
-				var n = STORAGE_DEVICE_NUMBER.FromDeviceFile(file);
-				return n.DeviceNumber;
+				return STORAGE_DEVICE_NUMBER.FromDeviceFile(file).DeviceNumber;
 			}
 		}
 	}

@@ -16,13 +16,12 @@ namespace MainApp.Library
         {
             var elements = parent.Elements(name).ToArray();
             var currentCultureInfo = Thread.CurrentThread.CurrentUICulture;
-            var settings =
-                null
-                ?? elements.Where(s => s.Attribute("Culture")?.Value == currentCultureInfo.Name).FirstOrDefault()
+            var element =
+                elements.Where(s => s.Attribute("Culture")?.Value == currentCultureInfo.Name).FirstOrDefault()
                 ?? (currentCultureInfo.Parent is CultureInfo parentCultureInfo ? elements.Where(s => s.Attribute("Culture")?.Value == parentCultureInfo.Name).FirstOrDefault() : null)
-                ?? (currentCultureInfo.Parent is CultureInfo ? elements.First() : elements.First());
+                ?? elements.First();
 
-            return settings;
+            return element;
         }
     }
 }

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
-using System.Runtime.Remoting.Contexts;
 using System.Threading;
 using System.Windows;
 
@@ -147,7 +146,7 @@ namespace MainApp.Library
 			var arguments = $"-c ffu -f \"{newVersion}\" -p \"{filePath}\"";
 			// Profile IDs containing "-sd-" target the mounted volume, so "E:\" becomes \\.\E:;
 			// all other profiles target \\.\PhysicalDriveN.
-			if (device.Profile.ID.Contains($"-sd-"))
+			if (device.Profile.ID.Contains("-sd-"))
 			{
 				var mountPoint = device.Disk.RelatedVolumes.FirstOrDefault()?.MountPoints.FirstOrDefault();
 				if (mountPoint is null)
@@ -183,7 +182,7 @@ namespace MainApp.Library
 			Trace.WriteLine($"Sanitizing. Disk number: {device.Disk.DeviceNumber}; size: {device.Disk.Size}.");
 
 			var arguments = $@"-c sanitize -d \\.\PhysicalDrive{device.Disk.DeviceNumber}";
-			if (device.Profile.ID.Contains($"-sd-"))
+			if (device.Profile.ID.Contains("-sd-"))
 			{
 				arguments += $@" -s ""{SDToolPath}""";
 			}
@@ -241,8 +240,8 @@ namespace MainApp.Library
 			// update is offered. This throws if the tool printed no version.
 			if (_shouldSimulateFirmwareUpdate)
 			{
-				var lastChar = firmwareVersion[(firmwareVersion.Length - 1)];
-				firmwareVersion = firmwareVersion.Substring(0, (firmwareVersion.Length - 1));
+				var lastChar = firmwareVersion[firmwareVersion.Length - 1];
+				firmwareVersion = firmwareVersion.Substring(0, firmwareVersion.Length - 1);
 				firmwareVersion += ((char)(lastChar - 1)).ToString();
 			}
 
@@ -285,8 +284,6 @@ namespace MainApp.Library
 				}
 			};
 
-			var context = System.Threading.Thread.CurrentContext.ContextID;
-
 			process.ErrorDataReceived += (s, e) =>
 			{
 				if (!string.IsNullOrEmpty(e.Data))
@@ -295,11 +292,8 @@ namespace MainApp.Library
 					{
 						// Drops the first space-separated token of each stderr line before tracing
 						// it.
-						var trimmed = e.Data;
-						trimmed = trimmed.Split(new[] { ' ' }, 2)
-						.LastOrDefault();
-						trimmed = $"({instanceID:8}) {trimmed}";
-						Trace.WriteLine(trimmed, category);
+						var trimmed = e.Data.Split(new[] { ' ' }, 2).LastOrDefault();
+						Trace.WriteLine($"({instanceID:8}) {trimmed}", category);
 					}
 					catch { }
 				}

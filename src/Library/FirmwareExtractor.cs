@@ -35,11 +35,8 @@ namespace MainApp.Library
                 {
                     using (var stream = profilesDocument.OpenStream(package.HeaderFileName))
                     {
-                        using (stream)
-                        {
-                            HeaderFilePath = Path.Combine(_folderPath, "header.bin");
-                            Save(stream, HeaderFilePath);
-                        }
+                        HeaderFilePath = Path.Combine(_folderPath, "header.bin");
+                        Save(stream, HeaderFilePath);
                     }
                 }
             }

@@ -106,9 +106,6 @@ namespace MainApp.Services
 
         private void OnDiskArrived(IDisk disk)
         {
-            // Read before the online check; the value is not used again below.
-            bool diskIsReadOnly = disk.IsCurrentlyReadOnly;
-
             // Offline disks are skipped here and picked up by the modify handler once they come
             // online.
             if (!disk.IsOnline)

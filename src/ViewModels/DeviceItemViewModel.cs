@@ -86,7 +86,7 @@ namespace MainApp.ViewModels
 					{
 						StatusContent = _health == null
 							? null
-							: (Screen)new ItemHealthViewModel(_health.Value);
+							: new ItemHealthViewModel(_health.Value);
 					}
 				}
 			}

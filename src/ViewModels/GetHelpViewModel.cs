@@ -5,7 +5,7 @@ namespace MainApp.ViewModels
 	/// <summary>
 	/// A new instance for each request.
 	/// </summary>
-	[PerRequest(null)]
+	[PerRequest]
 	internal class GetHelpViewModel : Caliburn.Micro.Screen
 	{
 		public GetHelpViewModel()

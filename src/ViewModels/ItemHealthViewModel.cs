@@ -30,7 +30,7 @@ namespace MainApp.ViewModels
 		private static int GetThresholdSetting(string valueName, int defaultValue)
 		{
 			using (var registrySettingsKey =
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\\IXDEFEN\\Innergize\\CurrentVersion\\Settings"))
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\IXDEFEN\Innergize\CurrentVersion\Settings"))
 			{
 				// A missing key, missing value or value that is not a registry DWORD falls back to
 				// the default.

@@ -16,7 +16,7 @@ namespace MainApp.ViewModels
 	/// A new instance for each request. Shows the drive browser while any drive is attached and the
 	/// no-drives screen otherwise.
 	/// </summary>
-	[PerRequest(null)]
+	[PerRequest]
 	internal class MainWindowViewModel : Conductor<Screen>.Collection.OneActive,
 		IHandle<DeviceArrivedMessage>,
 		IHandle<DeviceRemovedMessage>

@@ -5,7 +5,7 @@ namespace MainApp.ViewModels
 	/// <summary>
 	/// A new instance for each request.
 	/// </summary>
-	[PerRequest(null)]
+	[PerRequest]
 	internal class MissingDeviceWindowViewModel : Caliburn.Micro.Screen
 	{
 		public MissingDeviceWindowViewModel()

@@ -33,9 +33,7 @@ namespace MainApp.ViewModels
                 .Select(n => new CultureInfo(n))
                 .Select(c =>
                 {
-                    string display = c.DisplayName;
-                    string native = c.NativeName;
-                    string name = display == native ? display : $"{c.DisplayName} ({c.NativeName})";
+                    string name = c.DisplayName == c.NativeName ? c.DisplayName : $"{c.DisplayName} ({c.NativeName})";
                     return new NamedValue(name, c.Name);
                 })
                 .OrderBy(v => v.Name)

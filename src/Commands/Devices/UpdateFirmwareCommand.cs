@@ -13,7 +13,7 @@ namespace MainApp.Commands.Devices
 	/// <summary>
 	/// Singleton, so DeviceCommands and every other user share the same instance.
 	/// </summary>
-	[SingletonAttribute()]
+	[Singleton]
 	internal class UpdateFirmwareCommand : DeviceCommand
 	{
 		private readonly ITelemetryTransmitter _telemetry;
@@ -34,7 +34,7 @@ namespace MainApp.Commands.Devices
 
 		public override void Execute(IEnumerable<DeviceModel> devices)
 		{
-			_telemetry.SendEventAsync($"Update firmware", props =>
+			_telemetry.SendEventAsync("Update firmware", props =>
 			{
 				props.Add("Device type", devices.Single().Profile.IDWithoutCapacity);
 				props.Add("Device type with capacity", devices.Single().Profile.ID);
