@@ -121,9 +121,6 @@ namespace MainApp.Library
 		private const string _toolFileName = "binnergize-win-x86-64.exe";
 		private static int _toolInstanceID = 0;
 
-		/// <summary>
-		/// Not read by any of the methods in this class.
-		/// </summary>
 		private static readonly TimeSpan _minimumCommandDuration = TimeSpan.FromSeconds(3);
 
 		private static readonly object _executionLock = new object();
@@ -190,8 +187,8 @@ namespace MainApp.Library
 			// runs while the execution lock is still held.
 			var duration = TimeSpan.FromSeconds(RegistrySettings.GetValue("DelayAfterSanitize", 0));
 			var result = Execute(arguments, duration);
-			// A fixed 3 second pause after the lock is released, on top of the registry delay.
-			Thread.Sleep(TimeSpan.FromSeconds(3));
+			// A fixed pause after the lock is released, on top of the registry delay.
+			Thread.Sleep(_minimumCommandDuration);
 
 			string value;
 			int? health = null;
